@@ -4,7 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Web;
-using CustomTypes;
+using static LJ_Sec.CustomTypes;
 
 namespace LJ_Sec
 {

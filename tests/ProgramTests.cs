@@ -1,0 +1,161 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace LJ_Sec
+{
+	/// <summary>
+	/// The program's windows as its start joins them, against the stand-in server
+	/// </summary>
+	public class ProgramTests : TestBase
+	{
+		private static Config NewStart()
+		{
+			return (Config)Activator.CreateInstance(typeof(Config), true);
+		}
+
+		private static int[] Ids(ListView list)
+		{
+			return list.Items.Cast<ListViewItem>().Select(i => (int)i.Tag).ToArray();
+		}
+
+		[Fact]
+		public void LoginOpensTheJournalWindowWhoseRefreshFillsItAndTheFileKeepsIt()
+		{
+			conf.GC.RememberPassword = true;
+			Login login = new Login(false);
+			Click(login, "btLogin_Click");
+			Assert.True(lj.ValidLogon);
+			LJEntries journal = Field<LJEntries>(login, "journal");
+			ListView list = Field<ListView>(journal, "lvJournalEntries");
+			Assert.Empty(list.Items);
+			Click(journal, "miRefresh_Click");
+			Assert.Equal(new[] { 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 }, Ids(list));
+			ListViewItem row = list.Items[3];
+			Assert.Equal("Book club, Family", row.Text);
+			Assert.Equal(3, row.ImageIndex);
+			Assert.Equal("Tea with friends", row.SubItems[2].Text);
+			Assert.Equal("Private", list.Items[1].Text);
+			journal.Close();
+			Assert.False(login.Visible);
+			Assert.Equal(10, Field<ListView>(new LJEntries(), "lvJournalEntries").Items.Count);
+		}
+
+		[Fact]
+		public void OptionsCloseSavesTheConfigurationAndTellsItsListener()
+		{
+			Options options = new Options();
+			BitArray changed = null;
+			options.ConfigHasBeenSavedEvent += delegate(Options o, CustomTypes.ConfigHasBeenSaved e) { changed = e.changedcodec; };
+			Field<TextBox>(options, "userEdit").Text = "hatter";
+			Field<TextBox>(options, "passwdEdit").Text = "teatime";
+			Field<CheckBox>(options, "keepPass").Checked = true;
+			Click(options, "CloseBttn_Click");
+			Assert.True(changed[0] && changed[1] && !changed[2]);
+			Config restarted = NewStart();
+			Assert.Equal("hatter", restarted.GC.LJUserName);
+			Assert.Equal("teatime", restarted.UnencryptedPassword);
+			Assert.Equal(url, restarted.GC.LJLoginURL);
+		}
+
+		[Fact]
+		public void FindChecksWhatItFindsAndOkHandsTheIdsOn()
+		{
+			lj.Login();
+			int error;
+			lj.StatusBar += delegate(Livejournal l, CustomTypes.StatusBarArg e) { };
+			ArrayList posts = lj.GetJournalEntries(DateTime.MinValue, out error);
+			Find find = new Find();
+			find.ShowAndInit(posts);
+			find.tbFind.Text = "tea [party hours]";
+			Field<CheckBox>(find, "chkFindInJournal").Checked = false;
+			Field<CheckBox>(find, "chkFindInSubject").Checked = true;
+			Click(find, "btSearch_Click");
+			Assert.Empty(find.lvJournalEntries.Items);
+			Field<CheckBox>(find, "chkFindInJournal").Checked = true;
+			Click(find, "btSearch_Click");
+			Assert.Equal(new[] { 7 }, Ids(find.lvJournalEntries));
+			Click(find, "cmdFindNoTag_Click");
+			Assert.Equal(new[] { 6, 5, 2 }, Ids(find.lvJournalEntries));
+			Assert.True(find.lvJournalEntries.Items.Cast<ListViewItem>().All(i => i.Checked));
+			ArrayList handed = new ArrayList();
+			find.CheckListEvent += delegate(Find f, CustomTypes.CheckListView e) { handed.Add(e.reset ? 0 : e.tagidtocheck); };
+			Click(find, "btSelect_Click");
+			Assert.Equal(new[] { 0, 6, 5, 2 }, handed.Cast<int>());
+		}
+
+		[Fact]
+		public void PreviewShowsSubjectTagsSecurityAndTheTextWithUserLinks()
+		{
+			lj.Login();
+			int error;
+			lj.StatusBar += delegate(Livejournal l, CustomTypes.StatusBarArg e) { };
+			ArrayList posts = lj.GetJournalEntries(DateTime.MinValue, out error);
+			ListView list = new ListView();
+			Form form = new Form();
+			form.Controls.Add(list);
+			form.Show();
+			list.Items.Add(new ListViewItem("")).Tag = 7;
+			list.Items[0].Selected = true;
+			string[] shown = null;
+			Timer timer = new Timer();
+			timer.Tick += delegate
+			{
+				PostView p = Application.OpenForms.OfType<PostView>().FirstOrDefault();
+				if (p == null)
+					return;
+				timer.Stop();
+				shown = new string[] { p.lblSubject.Text, p.lblTags.Text, p.lblSec.Text, p.WB.Text };
+				p.Close();
+			};
+			timer.Start();
+			new LJPreview().previewitem(list, posts);
+			Assert.Equal("Tea with friends", shown[0]);
+			Assert.Equal("Tags: tea", shown[1]);
+			Assert.StartsWith("Post date: " + new DateTime(2026, 2, 1).ToShortDateString(), shown[2]);
+			Assert.EndsWith("Security: Custom--Family, Book club\nAdult setting:  Has adult concepts", shown[2]);
+			Assert.Equal("Had tea with hatter today.\r\nIt went on for hours.\r\n\r\nNobody moved a seat.", shown[3]);
+		}
+
+		[Fact]
+		public void WindowSizeIsKeptOnceTheWindowIsShown()
+		{
+			LJEntries journal = new LJEntries();
+			journal.Show();
+			Assert.Equal(conf.SC.SecWidth, journal.Width);
+			journal.Width = 700;
+			journal.Close();
+			Assert.Equal(700, NewStart().SC.SecWidth);
+		}
+
+		[Fact]
+		public void ConfigurationFileHoldsThePasswordEncryptedAndOnlyWhenRemembered()
+		{
+			conf.GC.RememberPassword = true;
+			conf.UnencryptedRepostPassword = "teatime";
+			conf.WriteConfig(true);
+			Assert.DoesNotContain("wonderland", File.ReadAllText(conf.GC.ConfigurationFileName));
+			Config restarted = NewStart();
+			Assert.Equal("wonderland", restarted.UnencryptedPassword);
+			Assert.Equal("teatime", restarted.UnencryptedRepostPassword);
+			conf.GC.RememberPassword = false;
+			conf.WriteConfig();
+			Assert.Equal("", NewStart().GC.LJPassword);
+			Assert.Equal("wonderland", conf.UnencryptedPassword);
+		}
+
+		[Fact]
+		public void JournalFileFollowsTheLoginOrIsTheChosenFile()
+		{
+			string name = conf.GetJournalFileName(true, "alice", "teaparty", "", "http://www.livejournal.com/interface/flat");
+			Assert.Equal(Path.Combine(folder, "LJ-Sec", "alice_teaparty@www.livejournal.com.jrs"), name);
+			Assert.Equal("alice@" + url.Split('/')[2].Replace(':', '_') + ".jrs", Path.GetFileName(conf.GetJournalFileName()));
+			conf.GC.JournalFollowsLogin = false;
+			conf.GC.JournalFileName = "/tmp/mine.jrs";
+			Assert.Equal("/tmp/mine.jrs", conf.GetJournalFileName());
+		}
+	}
+}
