@@ -656,10 +656,11 @@ namespace LJ_Sec
         private void Find_Activated(object sender, System.EventArgs e)
         {
             // Mark window as activated and search in journal text by default
+            // "Search in journal" is ticked on the first activation only, so a box the user
+            // unticked stays so when the window regains focus.
+            if (!firstactivation)
+                chkFindInJournal.Checked = true;
             firstactivation = true;
-            // Runs on every activation, so "Search in journal" is ticked again each time the
-            // window regains focus.
-            chkFindInJournal.Checked = true;
         }
 
         private void finditems(int mode)

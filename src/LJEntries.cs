@@ -18,7 +18,26 @@ namespace LJ_Sec
 		private System.Windows.Forms.MainMenu mainMenu1;
 		private System.Windows.Forms.MenuItem miFile;
 		private System.Windows.Forms.MenuItem miRefresh;
+		private System.Windows.Forms.MenuItem miOptions;
+		private System.Windows.Forms.MenuItem miSep1;
 		private System.Windows.Forms.MenuItem miExit;
+		private System.Windows.Forms.MenuItem miSecurity;
+		private System.Windows.Forms.MenuItem miPublic;
+		private System.Windows.Forms.MenuItem miPrivate;
+		private System.Windows.Forms.MenuItem miFriends;
+		private System.Windows.Forms.MenuItem miGroups;
+		private System.Windows.Forms.MenuItem miSep2;
+		private System.Windows.Forms.MenuItem miUndo;
+		private System.Windows.Forms.MenuItem miSelect;
+		private System.Windows.Forms.MenuItem miFind;
+		private System.Windows.Forms.MenuItem miCheckAll;
+		private System.Windows.Forms.MenuItem miUncheckAll;
+		private System.Windows.Forms.MenuItem miPost;
+		private System.Windows.Forms.MenuItem miPreview;
+		private System.Windows.Forms.MenuItem miFindReplace;
+		private System.Windows.Forms.MenuItem miRepost;
+		private System.Windows.Forms.MenuItem miSep3;
+		private System.Windows.Forms.MenuItem miDelete;
 		private System.Windows.Forms.ContextMenu lvMenu;
 		private System.Windows.Forms.ListView lvJournalEntries;
 		private System.Windows.Forms.ColumnHeader chSec;
@@ -35,6 +54,7 @@ namespace LJ_Sec
 		private ListViewColumnSorter lvwColumnSorter;		// Sorts the list on the date column
 		private ArrayList clPosts = new ArrayList();		// The journal's posts
 		private bool sized;									// True once the kept size is set
+		private Find find;									// The one Find window
 
 		/// <summary>
 		/// Opens the journal of the current login
@@ -83,7 +103,26 @@ namespace LJ_Sec
 			this.mainMenu1 = new System.Windows.Forms.MainMenu(this.components);
 			this.miFile = new System.Windows.Forms.MenuItem();
 			this.miRefresh = new System.Windows.Forms.MenuItem();
+			this.miOptions = new System.Windows.Forms.MenuItem();
+			this.miSep1 = new System.Windows.Forms.MenuItem();
 			this.miExit = new System.Windows.Forms.MenuItem();
+			this.miSecurity = new System.Windows.Forms.MenuItem();
+			this.miPublic = new System.Windows.Forms.MenuItem();
+			this.miPrivate = new System.Windows.Forms.MenuItem();
+			this.miFriends = new System.Windows.Forms.MenuItem();
+			this.miGroups = new System.Windows.Forms.MenuItem();
+			this.miSep2 = new System.Windows.Forms.MenuItem();
+			this.miUndo = new System.Windows.Forms.MenuItem();
+			this.miSelect = new System.Windows.Forms.MenuItem();
+			this.miFind = new System.Windows.Forms.MenuItem();
+			this.miCheckAll = new System.Windows.Forms.MenuItem();
+			this.miUncheckAll = new System.Windows.Forms.MenuItem();
+			this.miPost = new System.Windows.Forms.MenuItem();
+			this.miPreview = new System.Windows.Forms.MenuItem();
+			this.miFindReplace = new System.Windows.Forms.MenuItem();
+			this.miRepost = new System.Windows.Forms.MenuItem();
+			this.miSep3 = new System.Windows.Forms.MenuItem();
+			this.miDelete = new System.Windows.Forms.MenuItem();
 			this.lvMenu = new System.Windows.Forms.ContextMenu();
 			this.lvJournalEntries = new System.Windows.Forms.ListView();
 			this.chSec = new System.Windows.Forms.ColumnHeader();
@@ -96,13 +135,18 @@ namespace LJ_Sec
 			// mainMenu1
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-			this.miFile});
+			this.miFile,
+			this.miSecurity,
+			this.miSelect,
+			this.miPost});
 			// 
 			// miFile
 			// 
 			this.miFile.Index = 0;
 			this.miFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 			this.miRefresh,
+			this.miOptions,
+			this.miSep1,
 			this.miExit});
 			this.miFile.Text = "&File";
 			// 
@@ -113,11 +157,137 @@ namespace LJ_Sec
 			this.miRefresh.Text = "&Refresh journal";
 			this.miRefresh.Click += new System.EventHandler(this.miRefresh_Click);
 			// 
+			// miOptions
+			// 
+			this.miOptions.Index = 1;
+			this.miOptions.Text = "&Options...";
+			this.miOptions.Click += new System.EventHandler(this.miOptions_Click);
+			// 
+			// miSep1
+			// 
+			this.miSep1.Index = 2;
+			this.miSep1.Text = "-";
+			// 
 			// miExit
 			// 
-			this.miExit.Index = 1;
+			this.miExit.Index = 3;
 			this.miExit.Text = "E&xit";
 			this.miExit.Click += new System.EventHandler(this.miExit_Click);
+			// 
+			// miSecurity
+			// 
+			this.miSecurity.Index = 1;
+			this.miSecurity.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.miPublic,
+			this.miPrivate,
+			this.miFriends,
+			this.miGroups,
+			this.miSep2,
+			this.miUndo});
+			this.miSecurity.Text = "&Security";
+			// 
+			// miPublic
+			// 
+			this.miPublic.Index = 0;
+			this.miPublic.Text = "&Public";
+			this.miPublic.Click += new System.EventHandler(this.miPublic_Click);
+			// 
+			// miPrivate
+			// 
+			this.miPrivate.Index = 1;
+			this.miPrivate.Text = "P&rivate";
+			this.miPrivate.Click += new System.EventHandler(this.miPrivate_Click);
+			// 
+			// miFriends
+			// 
+			this.miFriends.Index = 2;
+			this.miFriends.Text = "&Friends";
+			this.miFriends.Click += new System.EventHandler(this.miFriends_Click);
+			// 
+			// miGroups
+			// 
+			this.miGroups.Index = 3;
+			this.miGroups.Text = "Friend &group";
+			// 
+			// miSep2
+			// 
+			this.miSep2.Index = 4;
+			this.miSep2.Text = "-";
+			// 
+			// miUndo
+			// 
+			this.miUndo.Index = 5;
+			this.miUndo.Shortcut = System.Windows.Forms.Shortcut.CtrlZ;
+			this.miUndo.Text = "&Undo security change";
+			this.miUndo.Click += new System.EventHandler(this.miUndo_Click);
+			// 
+			// miSelect
+			// 
+			this.miSelect.Index = 2;
+			this.miSelect.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.miFind,
+			this.miCheckAll,
+			this.miUncheckAll});
+			this.miSelect.Text = "S&elect";
+			// 
+			// miFind
+			// 
+			this.miFind.Index = 0;
+			this.miFind.Shortcut = System.Windows.Forms.Shortcut.CtrlF;
+			this.miFind.Text = "&Find...";
+			this.miFind.Click += new System.EventHandler(this.miFind_Click);
+			// 
+			// miCheckAll
+			// 
+			this.miCheckAll.Index = 1;
+			this.miCheckAll.Text = "Check &All";
+			this.miCheckAll.Click += new System.EventHandler(this.miCheckAll_Click);
+			// 
+			// miUncheckAll
+			// 
+			this.miUncheckAll.Index = 2;
+			this.miUncheckAll.Text = "&Uncheck All";
+			this.miUncheckAll.Click += new System.EventHandler(this.miUncheckAll_Click);
+			// 
+			// miPost
+			// 
+			this.miPost.Index = 3;
+			this.miPost.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.miPreview,
+			this.miFindReplace,
+			this.miRepost,
+			this.miSep3,
+			this.miDelete});
+			this.miPost.Text = "&Post";
+			// 
+			// miPreview
+			// 
+			this.miPreview.Index = 0;
+			this.miPreview.Text = "Pre&view post";
+			this.miPreview.Click += new System.EventHandler(this.miPreview_Click);
+			// 
+			// miFindReplace
+			// 
+			this.miFindReplace.Index = 1;
+			this.miFindReplace.Text = "Find and &replace...";
+			this.miFindReplace.Click += new System.EventHandler(this.miFindReplace_Click);
+			// 
+			// miRepost
+			// 
+			this.miRepost.Index = 2;
+			this.miRepost.Text = "Re&post to another journal...";
+			this.miRepost.Click += new System.EventHandler(this.miRepost_Click);
+			// 
+			// miSep3
+			// 
+			this.miSep3.Index = 3;
+			this.miSep3.Text = "-";
+			// 
+			// miDelete
+			// 
+			this.miDelete.Index = 4;
+			this.miDelete.Text = "&Delete posts...";
+			this.miDelete.Click += new System.EventHandler(this.miDelete_Click);
 			// 
 			// lvJournalEntries
 			// 
@@ -138,6 +308,7 @@ namespace LJ_Sec
 			this.lvJournalEntries.TabIndex = 0;
 			this.lvJournalEntries.UseCompatibleStateImageBehavior = false;
 			this.lvJournalEntries.View = System.Windows.Forms.View.Details;
+			this.lvJournalEntries.DoubleClick += new System.EventHandler(this.miPreview_Click);
 			// 
 			// chSec
 			// 
@@ -202,10 +373,18 @@ namespace LJ_Sec
 			Text = "LJ-Sec: " + conf.GC.LJUserName + (conf.GC.LJCommunity == "" ? "" : " (" + conf.GC.LJCommunity + ")");
 			lvJournalEntries.Items.Clear();
 			filllist();
+
+			// One item for each friend group of the login, and the context menu as the menu
+			miGroups.MenuItems.Clear();
+			foreach (string group in lj.LJsecgroups)
+				miGroups.MenuItems.Add(lj.LJFText(group), new System.EventHandler(this.miGroup_Click));
+			lvMenu.MenuItems.Clear();
+			lvMenu.MergeMenu(mainMenu1);
 		}
 
 		private void savejournal()
 		{
+			Directory.CreateDirectory(Path.GetDirectoryName(conf.GetJournalFileName()));
 			using (FileStream fs = File.Create(conf.GetJournalFileName()))
 				new BinaryFormatter().Serialize(fs, clPosts);
 		}
@@ -314,6 +493,255 @@ namespace LJ_Sec
 				pbSync.Value = Math.Min(pbSync.Value + e.eventcount, pbSync.Maximum);
 			}
 			pbSync.Refresh();
+		}
+
+		/// <summary>
+		/// The posts of the checked rows
+		/// </summary>
+		private ArrayList checkedposts()
+		{
+			ArrayList posts = new ArrayList();
+			foreach (ListViewItem item in lvJournalEntries.CheckedItems)
+				posts.Add(findpost((int)item.Tag));
+			return posts;
+		}
+
+		/// <summary>
+		/// Shows the errors gathered from the server's replies, if any
+		/// </summary>
+		private void showerrors(string errors)
+		{
+			Cursor.Current = Cursors.Default;
+			if (errors != "")
+				MessageBox.Show(errors);
+		}
+
+		/// <summary>
+		/// Gives the checked posts a new security; the old one is kept for undo, and only the
+		/// posts of this change can be undone
+		/// </summary>
+		private void setsecurity(string security, uint allowmask)
+		{
+			string errors = "";
+			Cursor.Current = Cursors.WaitCursor;
+			ArrayList posts = checkedposts();
+			foreach (CustomTypes.LJPost post in clPosts)
+				post.hasundo = false;
+			foreach (CustomTypes.LJPost post in posts)
+			{
+				if (lj.EditPostSecurity(post.itemid, security, allowmask, post.Jevent, post.subject, post.propertystring, ref errors))
+				{
+					post.undosecurity = post.security;
+					post.undoallowmask = post.allowmask;
+					post.hasundo = true;
+					post.security = security;
+					post.allowmask = allowmask;
+				}
+			}
+			savejournal();
+			filllist();
+			showerrors(errors);
+		}
+
+		private void miPublic_Click(object sender, System.EventArgs e)
+		{
+			setsecurity("", 0);
+		}
+
+		private void miPrivate_Click(object sender, System.EventArgs e)
+		{
+			setsecurity("private", 0);
+		}
+
+		private void miFriends_Click(object sender, System.EventArgs e)
+		{
+			setsecurity("usemask", 1);
+		}
+
+		private void miGroup_Click(object sender, System.EventArgs e)
+		{
+			// The items stand in the order of Livejournal.LJsecgroups
+			setsecurity("usemask", (uint)1 << lj.LJFNum(lj.LJsecgroups[((MenuItem)sender).Index].ToString()));
+		}
+
+		private void miUndo_Click(object sender, System.EventArgs e)
+		{
+			string errors = "";
+			Cursor.Current = Cursors.WaitCursor;
+			foreach (CustomTypes.LJPost post in clPosts)
+			{
+				if (post.hasundo && lj.EditPostSecurity(post.itemid, post.undosecurity, post.undoallowmask, post.Jevent, post.subject, post.propertystring, ref errors))
+				{
+					post.security = post.undosecurity;
+					post.allowmask = post.undoallowmask;
+					post.hasundo = false;
+				}
+			}
+			savejournal();
+			filllist();
+			showerrors(errors);
+		}
+
+		private void miFind_Click(object sender, System.EventArgs e)
+		{
+			if (find == null || find.IsDisposed)
+			{
+				find = new Find();
+				find.CheckListEvent += new CustomTypes.CheckListViewHandler(this.find_CheckListEvent);
+			}
+			find.ShowAndInit(clPosts);
+			// Sized once shown, when the window has scaled itself to its font
+			find.Height = conf.SC.FindHeight;
+			find.Width = conf.SC.FindWidth;
+		}
+
+		/// <summary>
+		/// Find's OK: a reset unchecks every row, each later event checks the row of its post
+		/// </summary>
+		private void find_CheckListEvent(Find f, CustomTypes.CheckListView e)
+		{
+			foreach (ListViewItem item in lvJournalEntries.Items)
+			{
+				if (e.reset)
+					item.Checked = false;
+				else if ((int)item.Tag == e.tagidtocheck)
+					item.Checked = true;
+			}
+		}
+
+		private void miCheckAll_Click(object sender, System.EventArgs e)
+		{
+			foreach (ListViewItem item in lvJournalEntries.Items)
+				item.Checked = true;
+		}
+
+		private void miUncheckAll_Click(object sender, System.EventArgs e)
+		{
+			foreach (ListViewItem item in lvJournalEntries.Items)
+				item.Checked = false;
+		}
+
+		private void miPreview_Click(object sender, System.EventArgs e)
+		{
+			new LJPreview().previewitem(lvJournalEntries, clPosts);
+		}
+
+		private void miFindReplace_Click(object sender, System.EventArgs e)
+		{
+			FindReplace fr = new FindReplace();
+			fr.FindReplaceEvent += new CustomTypes.FindReplaceHandler(this.fr_FindReplaceEvent);
+			fr.ShowDialog();
+		}
+
+		/// <summary>
+		/// Replaces in the text, subject and tags of every post, or of the checked ones, as the
+		/// dialog says, and uploads each post that changed
+		/// </summary>
+		private void fr_FindReplaceEvent(FindReplace f, CustomTypes.FindReplaceView e)
+		{
+			string errors = "";
+			if (e.find == "")
+				return;
+			Cursor.Current = Cursors.WaitCursor;
+			foreach (CustomTypes.LJPost post in e.selectedonly ? checkedposts() : clPosts)
+			{
+				// The text is kept URL-encoded, as the server sends it
+				string text = HttpUtility.UrlDecode(post.Jevent);
+				string jevent = e.injournal && text.IndexOf(e.find) > -1 ? HttpUtility.UrlEncode(text.Replace(e.find, e.replace)) : post.Jevent;
+				string subject = e.insubject ? post.subject.Replace(e.find, e.replace) : post.subject;
+				string properties = e.intags && post.tags() != "" ? post.propertystring.Replace("prop_taglist=" + post.tags(), "prop_taglist=" + post.tags().Replace(e.find, e.replace)) : post.propertystring;
+				if ((jevent != post.Jevent || subject != post.subject || properties != post.propertystring)
+					&& lj.EditPostSecurity(post.itemid, post.security, post.allowmask, jevent, subject, properties, ref errors))
+				{
+					post.Jevent = jevent;
+					post.subject = subject;
+					post.propertystring = properties;
+				}
+			}
+			savejournal();
+			filllist();
+			showerrors(errors);
+		}
+
+		private void miRepost_Click(object sender, System.EventArgs e)
+		{
+			RepostJournal rj = new RepostJournal();
+			rj.RepostJournalEvent += new CustomTypes.RepostJournalHandler(this.rj_RepostJournalEvent);
+			rj.ShowDialog();
+		}
+
+		/// <summary>
+		/// Posts the checked posts anew in the destination journal, then puts the login back
+		/// </summary>
+		private void rj_RepostJournalEvent(RepostJournal r, CustomTypes.RepostJournalView e)
+		{
+			string errors = "";
+			Cursor.Current = Cursors.WaitCursor;
+			ArrayList posts = checkedposts();
+			conf.GC.LJUserName = e.newlogin;
+			conf.UnencryptedPassword = e.newpassword;
+			conf.GC.LJLoginURL = e.newurl;
+			conf.GC.LJCommunity = e.newcommunity;
+			foreach (CustomTypes.LJPost post in posts)
+			{
+				string security = post.security;
+				uint allowmask = post.allowmask;
+				// Friend groups mean nothing in the other journal, unless asked to pass them
+				if (security == "usemask" && allowmask != 1 && !e.passcustomsecurity)
+				{
+					security = "private";
+					allowmask = 0;
+				}
+				string properties = e.passmetadata ? post.propertystring : "";
+				if (e.backdate)
+					properties += (properties == "" ? "" : "&") + "prop_opt_backdated=1";
+				lj.RepostJournal(post.itemid, security, allowmask, post.Jevent, post.subject, properties, post.eventtime, ref errors);
+			}
+			conf.GC.LJUserName = e.oldlogin;
+			conf.UnencryptedPassword = e.oldpassword;
+			conf.GC.LJLoginURL = e.oldurl;
+			conf.GC.LJCommunity = e.oldcommunity;
+			showerrors(errors);
+		}
+
+		private void miDelete_Click(object sender, System.EventArgs e)
+		{
+			if (MessageBox.Show("Delete the checked posts from the server?", "DELETE POSTS", MessageBoxButtons.YesNo) == DialogResult.Yes)
+				deleteposts();
+		}
+
+		private void deleteposts()
+		{
+			string errors = "";
+			Cursor.Current = Cursors.WaitCursor;
+			foreach (CustomTypes.LJPost post in checkedposts())
+			{
+				if (lj.DeletePostFunc(post.itemid, post.subject, post.Jevent, ref errors))
+					clPosts.Remove(post);
+			}
+			savejournal();
+			filllist();
+			showerrors(errors);
+		}
+
+		private void miOptions_Click(object sender, System.EventArgs e)
+		{
+			Options o = new Options();
+			o.ConfigHasBeenSavedEvent += new CustomTypes.ConfigHasBeenSavedHandler(this.options_ConfigHasBeenSavedEvent);
+			o.ShowDialog();
+		}
+
+		/// <summary>
+		/// Another user name, password or community needs a new login, and its own journal
+		/// </summary>
+		private void options_ConfigHasBeenSavedEvent(Options o, CustomTypes.ConfigHasBeenSaved e)
+		{
+			if ((e.changedcodec[0] || e.changedcodec[1] || e.changedcodec[2]) && new Login(true).ShowDialog() == DialogResult.OK)
+			{
+				loadjournal();
+				if (conf.GC.RefreshOnLogin)
+					miRefresh_Click(this, EventArgs.Empty);
+			}
 		}
 
 		private CustomTypes.LJPost findpost(int itemid)

@@ -602,10 +602,12 @@ namespace LJ_Sec
 			string origuid = conf.GC.LJUserName;
 			string origpwd = conf.UnencryptedPassword;
 			// Saves the current user, password, URL and selection because Login() reads them from
-			// the shared Config. The saved values are put back after the call whether it succeeded
-			// or not.
+			// the shared Config, and the journals and friend groups because Login() refills them.
+			// The saved values are put back after the call whether it succeeded or not.
 			string origjrn = cbCommunity.Text;
 			string origurl = conf.GC.LJLoginURL;
+			ArrayList origjournals = new ArrayList(LJjournals);
+			ArrayList origgroups = new ArrayList(LJsecgroups);
 			conf.GC.LJUserName = login;
 			conf.UnencryptedPassword = password;
 			conf.GC.LJLoginURL = serverURL;
@@ -631,6 +633,8 @@ namespace LJ_Sec
 			conf.GC.LJUserName = origuid;
 			conf.UnencryptedPassword = origpwd;
 			conf.GC.LJLoginURL = origurl;
+			LJjournals = origjournals;
+			LJsecgroups = origgroups;
 		}
 
 		#endregion

@@ -1251,7 +1251,7 @@ namespace LJ_Sec
 
 		private void serverName_TextChanged(object sender, System.EventArgs e)
 		{
-			changejournallabel(conf.GetJournalFileName(true,userEdit.Text, cbCommunity.Text == "[your journal]" ? "" : cbCommunity.Text,"",serverName.Text));
+			changejournallabel(conf.GetJournalFileName(chkFollowLogin.Checked,userEdit.Text, cbCommunity.Text == "[your journal]" ? "" : cbCommunity.Text,tempJournalFile,serverName.Text));
 		}
 
 		

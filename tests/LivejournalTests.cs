@@ -101,10 +101,14 @@ namespace LJ_Sec
 		[Fact]
 		public void CommunityListFillsTheBox()
 		{
+			lj.LJsecgroups.Clear();
+			lj.LJsecgroups.Add("Guests°1");
 			ComboBox box = new ComboBox();
 			lj.ReturnCommunityList(ref box, "alice", "wonderland", url);
 			Assert.Equal(new[] { "[your journal]", "teaparty" }, box.Items.Cast<string>());
 			Assert.Equal("[your journal]", box.Text);
+			// The friend groups of the login stay as they were
+			Assert.Equal(new[] { "Guests°1" }, lj.LJsecgroups.Cast<string>());
 		}
 	}
 }

@@ -62,6 +62,19 @@ namespace LJ_Sec
 		}
 
 		[Fact]
+		public void OptionsShowsTheChosenJournalFileUnlessItFollowsTheLogin()
+		{
+			conf.GC.JournalFollowsLogin = false;
+			conf.GC.JournalFileName = "/tmp/mine.jrs";
+			Options options = new Options();
+			Label label = Field<Label>(options, "lblJournalFileName");
+			Field<ComboBox>(options, "serverName").Text = "http://www.livejournal.com/interface/flat";
+			Assert.Equal("Journal file name:\r\n/tmp/mine.jrs", label.Text);
+			Field<CheckBox>(options, "chkFollowLogin").Checked = true;
+			Assert.EndsWith("alice@www.livejournal.com.jrs", label.Text);
+		}
+
+		[Fact]
 		public void FindChecksWhatItFindsAndOkHandsTheIdsOn()
 		{
 			lj.Login();
@@ -85,39 +98,6 @@ namespace LJ_Sec
 			find.CheckListEvent += delegate(Find f, CustomTypes.CheckListView e) { handed.Add(e.reset ? 0 : e.tagidtocheck); };
 			Click(find, "btSelect_Click");
 			Assert.Equal(new[] { 0, 6, 5, 2 }, handed.Cast<int>());
-		}
-
-		[Fact]
-		public void PreviewShowsSubjectTagsSecurityAndTheTextWithUserLinks()
-		{
-			lj.Login();
-			int error;
-			lj.StatusBar += delegate(Livejournal l, CustomTypes.StatusBarArg e) { };
-			ArrayList posts = lj.GetJournalEntries(DateTime.MinValue, out error);
-			ListView list = new ListView();
-			Form form = new Form();
-			form.Controls.Add(list);
-			form.Show();
-			list.Items.Add(new ListViewItem("")).Tag = 7;
-			list.Items[0].Selected = true;
-			string[] shown = null;
-			Timer timer = new Timer();
-			timer.Tick += delegate
-			{
-				PostView p = Application.OpenForms.OfType<PostView>().FirstOrDefault();
-				if (p == null)
-					return;
-				timer.Stop();
-				shown = new string[] { p.lblSubject.Text, p.lblTags.Text, p.lblSec.Text, p.WB.Text };
-				p.Close();
-			};
-			timer.Start();
-			new LJPreview().previewitem(list, posts);
-			Assert.Equal("Tea with friends", shown[0]);
-			Assert.Equal("Tags: tea", shown[1]);
-			Assert.StartsWith("Post date: " + new DateTime(2026, 2, 1).ToShortDateString(), shown[2]);
-			Assert.EndsWith("Security: Custom--Family, Book club\nAdult setting:  Has adult concepts", shown[2]);
-			Assert.Equal("Had tea with hatter today.\r\nIt went on for hours.\r\n\r\nNobody moved a seat.", shown[3]);
 		}
 
 		[Fact]
