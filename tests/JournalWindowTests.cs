@@ -90,17 +90,28 @@ namespace LJ_Sec
 		}
 
 		[Fact]
-		public void FindOkChecksTheRowsItFound()
+		public void FindSearchesWhereItsBoxesSayAndOkChecksTheRowsItFound()
 		{
 			Click(journal, "miCheckAll_Click");
 			Click(journal, "miFind_Click");
 			Find find = Field<Find>(journal, "find");
 			Assert.Equal(conf.SC.FindWidth, find.Width);
-			find.tbFind.Text = "family";
+			find.tbFind.Text = "tea [party hours]";
+			Click(find, "Find_Activated");
+			Field<CheckBox>(find, "chkFindInJournal").Checked = false;
+			Field<CheckBox>(find, "chkFindInSubject").Checked = true;
+			// Regaining focus leaves the user's choice alone
+			Click(find, "Find_Activated");
+			Click(find, "btSearch_Click");
+			Assert.Empty(find.lvJournalEntries.Items);
 			Field<CheckBox>(find, "chkFindInJournal").Checked = true;
 			Click(find, "btSearch_Click");
+			Assert.Equal(new[] { 7 }, Ids(find.lvJournalEntries.Items));
+			Click(find, "cmdFindNoTag_Click");
+			Assert.Equal(new[] { 6, 5, 2 }, Ids(find.lvJournalEntries.Items));
+			Assert.Equal(3, find.lvJournalEntries.CheckedItems.Count);
 			Click(find, "btSelect_Click");
-			Assert.Equal(new[] { 8, 5 }, list.CheckedItems.Cast<ListViewItem>().Select(i => (int)i.Tag));
+			Assert.Equal(new[] { 6, 5, 2 }, Ids(list.CheckedItems));
 		}
 
 		[Fact]
@@ -161,7 +172,7 @@ namespace LJ_Sec
 			Call(journal, "deleteposts");
 			Click(journal, "miRefresh_Click");
 			Assert.Equal(8, list.Items.Count);
-			Assert.DoesNotContain(2, list.Items.Cast<ListViewItem>().Select(i => (int)i.Tag));
+			Assert.DoesNotContain(2, Ids(list.Items));
 			Assert.Equal(8, Field<ListView>(new LJEntries(), "lvJournalEntries").Items.Count);
 		}
 
@@ -173,7 +184,7 @@ namespace LJ_Sec
 			WhenOpen<Login>(l => Click(l, "btLogin_Click"));
 			Call(journal, "options_ConfigHasBeenSavedEvent", null, new CustomTypes.ConfigHasBeenSaved(new BitArray(new[] { false, false, true, false, false })));
 			Assert.Equal("LJ-Sec: alice (teaparty)", journal.Text);
-			Assert.Equal(new[] { 2, 1 }, list.Items.Cast<ListViewItem>().Select(i => (int)i.Tag));
+			Assert.Equal(new[] { 2, 1 }, Ids(list.Items));
 		}
 	}
 }

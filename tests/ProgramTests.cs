@@ -17,11 +17,6 @@ namespace LJ_Sec
 			return (Config)Activator.CreateInstance(typeof(Config), true);
 		}
 
-		private static int[] Ids(ListView list)
-		{
-			return list.Items.Cast<ListViewItem>().Select(i => (int)i.Tag).ToArray();
-		}
-
 		[Fact]
 		public void LoginOpensTheJournalWindowWhoseRefreshFillsItAndTheFileKeepsIt()
 		{
@@ -33,7 +28,7 @@ namespace LJ_Sec
 			ListView list = Field<ListView>(journal, "lvJournalEntries");
 			Assert.Empty(list.Items);
 			Click(journal, "miRefresh_Click");
-			Assert.Equal(new[] { 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 }, Ids(list));
+			Assert.Equal(new[] { 10, 9, 8, 7, 6, 5, 4, 3, 2, 1 }, Ids(list.Items));
 			ListViewItem row = list.Items[3];
 			Assert.Equal("Book club, Family", row.Text);
 			Assert.Equal(3, row.ImageIndex);
@@ -72,32 +67,6 @@ namespace LJ_Sec
 			Assert.Equal("Journal file name:\r\n/tmp/mine.jrs", label.Text);
 			Field<CheckBox>(options, "chkFollowLogin").Checked = true;
 			Assert.EndsWith("alice@www.livejournal.com.jrs", label.Text);
-		}
-
-		[Fact]
-		public void FindChecksWhatItFindsAndOkHandsTheIdsOn()
-		{
-			lj.Login();
-			int error;
-			lj.StatusBar += delegate(Livejournal l, CustomTypes.StatusBarArg e) { };
-			ArrayList posts = lj.GetJournalEntries(DateTime.MinValue, out error);
-			Find find = new Find();
-			find.ShowAndInit(posts);
-			find.tbFind.Text = "tea [party hours]";
-			Field<CheckBox>(find, "chkFindInJournal").Checked = false;
-			Field<CheckBox>(find, "chkFindInSubject").Checked = true;
-			Click(find, "btSearch_Click");
-			Assert.Empty(find.lvJournalEntries.Items);
-			Field<CheckBox>(find, "chkFindInJournal").Checked = true;
-			Click(find, "btSearch_Click");
-			Assert.Equal(new[] { 7 }, Ids(find.lvJournalEntries));
-			Click(find, "cmdFindNoTag_Click");
-			Assert.Equal(new[] { 6, 5, 2 }, Ids(find.lvJournalEntries));
-			Assert.True(find.lvJournalEntries.Items.Cast<ListViewItem>().All(i => i.Checked));
-			ArrayList handed = new ArrayList();
-			find.CheckListEvent += delegate(Find f, CustomTypes.CheckListView e) { handed.Add(e.reset ? 0 : e.tagidtocheck); };
-			Click(find, "btSelect_Click");
-			Assert.Equal(new[] { 0, 6, 5, 2 }, handed.Cast<int>());
 		}
 
 		[Fact]

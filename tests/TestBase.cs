@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -61,6 +64,14 @@ namespace LJ_Sec
 		protected static object Call(object o, string method, params object[] args)
 		{
 			return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+		}
+
+		/// <summary>
+		/// The item ids of the list's rows, in their order
+		/// </summary>
+		protected static int[] Ids(IEnumerable rows)
+		{
+			return rows.Cast<ListViewItem>().Select(i => (int)i.Tag).ToArray();
 		}
 
 		protected static T Field<T>(object o, string name)
