@@ -30,7 +30,7 @@ namespace LJ_Sec
             des.Key = pwdhash;
             des.Mode = System.Security.Cryptography.CipherMode.ECB;
             //convert the string to a byte stream as it requires
-            buff = Encoding.ASCII.GetBytes(decryptedstring);
+            buff = Encoding.UTF8.GetBytes(decryptedstring);
             //now encrypt the string and convert back to a string
             //FromBase64 or ToBase64 must be called depending on whether going to or from the encrypted state.
             return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(
@@ -45,7 +45,7 @@ namespace LJ_Sec
             //convert the string to a byte stream as it requires
             buff = Convert.FromBase64String(encryptedstring);
             //now decrypt the string and convert back to a string
-            return Encoding.ASCII.GetString(des.CreateDecryptor().TransformFinalBlock(
+            return Encoding.UTF8.GetString(des.CreateDecryptor().TransformFinalBlock(
                 buff, 0, buff.Length));
         }
     }

@@ -727,9 +727,9 @@ namespace LJ_Sec
                     if(chkFindInSubject.Checked)
                         bFound = Tree.MatchesString(HttpUtility.UrlDecode(pst.subject).ToUpper(),Tree);
                     if(chkFindInJournal.Checked && !bFound)
-                        bFound = Tree.MatchesString(HttpUtility.UrlDecode(pst.Jevent.ToUpper()), Tree);
+                        bFound = Tree.MatchesString(HttpUtility.UrlDecode(pst.Jevent).ToUpper(), Tree);
                     if(chkFindInTags.Checked && !bFound)
-                        bFound = Tree.MatchesString(HttpUtility.UrlDecode(pst.tags().ToUpper()), Tree);
+                        bFound = Tree.MatchesString(HttpUtility.UrlDecode(pst.tags()).ToUpper(), Tree);
                     
                 }
                 else if(mode == 1)

@@ -329,17 +329,17 @@ namespace LJ_Sec
 						file = LJEvent.Jevent;
 						file = file.Replace("%0D%0A", "<br>");
 						file = file.Replace("%0d%0a", "<br>");
-						while (file.IndexOf("%3Clj+user%3D%22")>0)
+						while (file.IndexOf("%3Clj+user%3D%22")>=0)
 						{
-							mu1 = file.Substring(file.IndexOf("%3Clj+user%3D%22"), file.IndexOf("%22%3E", file.IndexOf("%3Clj+user%3D%22"))-file.IndexOf("%3Clj+user%3D%22")+6);
-							username = mu1.Substring((mu1.IndexOf("%22")+3), (mu1.IndexOf("%22%3E",mu1.IndexOf("%22")+3)-(mu1.IndexOf("%22")+3)));
+							mu1 = file.Substring(file.IndexOf("%3Clj+user%3D%22"), file.IndexOf("%3E", file.IndexOf("%3Clj+user%3D%22"))-file.IndexOf("%3Clj+user%3D%22")+3);
+							username = mu1.Substring((mu1.IndexOf("%22")+3), (mu1.IndexOf("%22",mu1.IndexOf("%22")+3)-(mu1.IndexOf("%22")+3)));
 							
 							file = file.Replace(mu1, "<span class='ljuser' style='white-space: nowrap;'><a href='http://"+username+".livejournal.com/profile'><img src='http://stat.livejournal.com/img/userinfo.gif' alt='[info]' width='17' height='17' style='vertical-align: bottom; border: 0;' /></a><a href='http://"+username+".livejournal.com/'><b>"+username+"</b></a></span>");
 						}
-						while (file.IndexOf("%3clj+user%3d%22")>0)
+						while (file.IndexOf("%3clj+user%3d%22")>=0)
 						{
-							mu1 = file.Substring(file.IndexOf("%3clj+user%3d%22"), file.IndexOf("%22%3e", file.IndexOf("%3clj+user%3d%22"))-file.IndexOf("%3clj+user%3d%22")+6);
-							username = mu1.Substring((mu1.IndexOf("%22")+3), (mu1.IndexOf("%22%3e",mu1.IndexOf("%22")+3)-(mu1.IndexOf("%22")+3)));
+							mu1 = file.Substring(file.IndexOf("%3clj+user%3d%22"), file.IndexOf("%3e", file.IndexOf("%3clj+user%3d%22"))-file.IndexOf("%3clj+user%3d%22")+3);
+							username = mu1.Substring((mu1.IndexOf("%22")+3), (mu1.IndexOf("%22",mu1.IndexOf("%22")+3)-(mu1.IndexOf("%22")+3)));
 							
 							file = file.Replace(mu1, "<span class='ljuser' style='white-space: nowrap;'><a href='http://"+username+".livejournal.com/profile'><img src='http://stat.livejournal.com/img/userinfo.gif' alt='[info]' width='17' height='17' style='vertical-align: bottom; border: 0;' /></a><a href='http://"+username+".livejournal.com/'><b>"+username+"</b></a></span>");
 						}
@@ -357,6 +357,7 @@ namespace LJ_Sec
 				p.Width = conf.SC.PreviewWidth;
 				p.resize();
 				p.ShowDialog();      //this guarantees code in Ljentries is suspended until it returns!
+				p.Dispose();
 				System.IO.File.Delete(Path.GetTempPath().ToString() + "\\" + s2file);
 
 			}

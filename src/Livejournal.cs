@@ -323,13 +323,11 @@ namespace LJ_Sec
 					if (objModResponse.Readvalue("errmsg")=="Client error: Client is making repeated requests.  Perhaps it's broken?")
 					{
 						MessageBox.Show("SERVER ERROR: Too many requests in too short of a time. Please attempt to resynchronize your journal later.");
+						error = 2;
 						return EntryArray;
 					}
 					else
 					{
-						// This failure branch sets error to 2 while the throttling branch above
-						// leaves it at 0, so a caller cannot tell a throttled return from a
-						// finished sync by the error value.
 						MessageBox.Show("SYNCHRONICATION FAILED!\nError message:"+objModResponse.Readvalue("errmsg"));
 						error = 2;
 						return EntryArray;
@@ -403,6 +401,7 @@ namespace LJ_Sec
 						if (objLJResponse.Readvalue("errmsg")=="Client error: Client is making repeated requests.  Perhaps it's broken?")
 						{
 							MessageBox.Show("SERVER ERROR: Too many requests in too short of a time. Please attempt to resynchronize your journal later.");
+							error = 3;
 							return EntryArray;
 						}
 						else

@@ -199,7 +199,7 @@ namespace LJ_Sec
             else if (NodeType == SearchTreeNodeType.Keyword_Node)
             {
                 string t = this.Keyword;
-                t = "(" + fieldName + " LIKE \"%" + t.Replace("\"", "\\\"") + "%\")";
+                t = "(" + fieldName + " LIKE \"%" + t.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("%", "\\%").Replace("_", "\\_") + "%\")";
                 return t;
             }
             else
@@ -226,13 +226,10 @@ namespace LJ_Sec
                 }
 
                 StringBuilder sb = new StringBuilder();
+                // Each part is a lookahead from the same place, so the parts may come in any order
                 for (SearchTreeNode n = FirstChild; n != null; n = n.NextSybling)
                 {
-                    if (sb.Length > 0 && sb[sb.Length - 1] == '*')
-                    {
-                        sb.Length -= 2;
-                    }
-                    sb.Append(n.CreateRegEx());
+                    sb.Append("(?=" + n.CreateRegEx() + ")");
                 }
                 return sb.ToString();
             }
@@ -352,13 +349,16 @@ namespace LJ_Sec
                     }
                     if (doubleQuote)
                     {
-                        sb.Append("\"");
+                        // Within a group the quotes stay as written, for the group's own split
+                        sb.Append(paranOpened > 0 | bracketOpened > 0 ? "\"\"" : "\"");
                         i++;
                     }
                     else
                     {
                         quoteOpened = !quoteOpened;
-                        if (!quoteOpened & paranOpened == 0 & bracketOpened == 0)
+                        if (paranOpened > 0 | bracketOpened > 0)
+                            sb.Append("\"");
+                        else if (!quoteOpened)
                         {
                             if (sb.Length > 0 & sb.ToString() != "[]")
                             {
@@ -474,9 +474,10 @@ namespace LJ_Sec
                     continue;
                 }
 
-				ArrayList Query = SplitQueryString(s);
-
-                SearchTreeNode y1 = BuildSearchList(Query, SearchTreeNodeType.And_Node);
+				// Any other element is one keyword: a word, or a quoted phrase kept whole
+                SearchTreeNode y1 = new SearchTreeNode();
+                y1.NodeType = SearchTreeNodeType.Keyword_Node;
+                y1.Keyword = s;
 
 				if (LastChild == null)
 				{

@@ -41,23 +41,6 @@ namespace LJ_Sec
 			return Field<ArrayList>(journal, "clPosts").Cast<CustomTypes.LJPost>().Single(p => p.itemid == itemid);
 		}
 
-		/// <summary>
-		/// Runs action once a modal window of type T is open, while the test waits in a dialog
-		/// </summary>
-		private static void WhenOpen<T>(Action<T> action) where T : Form
-		{
-			Timer timer = new Timer();
-			timer.Tick += delegate
-			{
-				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal);
-				if (form == null)
-					return;
-				timer.Stop();
-				action(form);
-			};
-			timer.Start();
-		}
-
 		[Fact]
 		public void SecurityItemsChangeTheCheckedPostsOnTheServerAndInTheList()
 		{
@@ -107,6 +90,9 @@ namespace LJ_Sec
 			Field<CheckBox>(find, "chkFindInJournal").Checked = true;
 			Click(find, "btSearch_Click");
 			Assert.Equal(new[] { 7 }, Ids(find.lvJournalEntries.Items));
+			find.tbFind.Text = "café";
+			Click(find, "btSearch_Click");
+			Assert.Equal(new[] { 4 }, Ids(find.lvJournalEntries.Items));
 			Click(find, "cmdFindNoTag_Click");
 			Assert.Equal(new[] { 6, 5, 2 }, Ids(find.lvJournalEntries.Items));
 			Assert.Equal(3, find.lvJournalEntries.CheckedItems.Count);
@@ -130,6 +116,15 @@ namespace LJ_Sec
 			Assert.StartsWith("Post date: " + new DateTime(2026, 2, 1).ToShortDateString(), shown[2]);
 			Assert.EndsWith("Security: Custom--Family, Book club\nAdult setting:  Has adult concepts", shown[2]);
 			Assert.Equal("Had tea with hatter today.\r\nIt went on for hours.\r\n\r\nNobody moved a seat.", shown[3]);
+			Row(7).Selected = false;
+			Row(4).Selected = true;
+			WhenOpen<PostView>(p =>
+			{
+				shown[3] = p.WB.Text;
+				p.Close();
+			});
+			Click(journal, "miPreview_Click");
+			Assert.Equal("The book club reads a story about a rabbit hole next, with hatter at the café.", shown[3]);
 		}
 
 		[Fact]

@@ -58,6 +58,22 @@ namespace LJ_Sec
 		}
 
 		[Fact]
+		public void SyncRefusedAsTooFrequentIsAnError()
+		{
+			CustomTypes.StatusBarHandler handler = delegate(Livejournal l, CustomTypes.StatusBarArg e) { };
+			lj.StatusBar += handler;
+			foreach (string mode in new[] { "syncitems", "getevents" })
+			{
+				server.Busy = mode;
+				WhenOpen<Form>(f => f.Close());
+				int error;
+				lj.GetJournalEntries(DateTime.MinValue, out error);
+				Assert.NotEqual(0, error);
+			}
+			lj.StatusBar -= handler;
+		}
+
+		[Fact]
 		public void ChangedSecurityComesBackInTheNextSync()
 		{
 			ArrayList posts = Sync(new ArrayList());

@@ -24,6 +24,10 @@ namespace LJ_Sec
 			Assert.False(Matches("[(mad hatter) rabbit]", "the mad queen"));
 			Assert.True(Matches("\"mad hatter\"", "the mad hatter"));
 			Assert.False(Matches("\"mad hatter\"", "the hatter is mad"));
+			Assert.True(Matches("tea \"mad hatter\"", "tea with the mad hatter"));
+			Assert.False(Matches("tea \"mad hatter\"", "tea with the hatter, mad"));
+			Assert.True(Matches("[\"mad hatter\" rabbit]", "the mad hatter"));
+			Assert.False(Matches("[\"mad hatter\" rabbit]", "the hatter is mad"));
 		}
 
 		[Fact]
@@ -39,7 +43,9 @@ namespace LJ_Sec
 		{
 			SearchTreeNode tree = SearchTreeNode.ContructSearchTree("tea [cake \"sc.one\"]");
 			Assert.Equal("((Body LIKE \"%tea%\") AND ((Body LIKE \"%cake%\") OR (Body LIKE \"%sc.one%\")))", SearchTreeNode.BuildSQLQuery("Body", tree));
-			Assert.Equal(".*tea(.*cake.*|.*sc\\.one.*)", SearchTreeNode.BuildRegEx(tree));
+			Assert.Equal("(?=.*tea.*)(?=(.*cake.*|.*sc\\.one.*))", SearchTreeNode.BuildRegEx(tree));
+			Assert.Matches(SearchTreeNode.BuildRegEx(tree), "cake before tea");
+			Assert.Equal("((Body LIKE \"%C:\\\\temp%\") AND (Body LIKE \"%100\\%\\_off%\"))", SearchTreeNode.BuildSQLQuery("Body", SearchTreeNode.ContructSearchTree("C:\\temp 100%_off")));
 			Assert.Equal("", SearchTreeNode.BuildSQLQuery("Body", SearchTreeNode.ContructSearchTree("  ")));
 		}
 

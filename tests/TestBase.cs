@@ -74,6 +74,23 @@ namespace LJ_Sec
 			return rows.Cast<ListViewItem>().Select(i => (int)i.Tag).ToArray();
 		}
 
+		/// <summary>
+		/// Runs action once a modal window of type T is open, while the test waits in a dialog
+		/// </summary>
+		protected static void WhenOpen<T>(Action<T> action) where T : Form
+		{
+			Timer timer = new Timer();
+			timer.Tick += delegate
+			{
+				T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal);
+				if (form == null)
+					return;
+				timer.Stop();
+				action(form);
+			};
+			timer.Start();
+		}
+
 		protected static T Field<T>(object o, string name)
 		{
 			return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);

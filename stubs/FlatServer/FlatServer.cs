@@ -20,6 +20,7 @@ namespace LJ_Sec
 	public class FlatServer
 	{
 		public int PageSize = 5;			// posts in one syncitems or getevents reply
+		public string Busy = "";			// a mode refused as too frequent, as a busy server does
 		private XElement data;
 		private HttpListener listener = new HttpListener();
 		private List<string> challenges = new List<string>();
@@ -101,6 +102,8 @@ namespace LJ_Sec
 			string journal = f["usejournal"] ?? f["user"];
 			if (journal != f["user"] && !user.Elements("access").Any(a => a.Attribute("journal").Value == journal))
 				return Fail("You do not have access to post to this journal");
+			if (f["mode"] == Busy)
+				return Fail("Client is making repeated requests.  Perhaps it's broken?");
 			switch (f["mode"])
 			{
 				case "login":
