@@ -736,7 +736,7 @@ namespace LJ_Sec
 		/// </summary>
 		private void options_ConfigHasBeenSavedEvent(Options o, CustomTypes.ConfigHasBeenSaved e)
 		{
-			if ((e.changedcodec[0] || e.changedcodec[1] || e.changedcodec[2]) && new Login(true).ShowDialog() == DialogResult.OK)
+			if ((e.changedsettings[0] || e.changedsettings[1] || e.changedsettings[2]) && new Login(true).ShowDialog() == DialogResult.OK)
 			{
 				loadjournal();
 				if (conf.GC.RefreshOnLogin)

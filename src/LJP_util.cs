@@ -106,20 +106,20 @@ namespace LJ_Sec
 
 		/// <summary>
 		/// This is a custom class used to pass information from the Options screen to here 
-		/// to determine when and if I need to reset the xml codec. 
+		/// to determine when and if I need to log in again. 
 		/// </summary>
 		public class ConfigHasBeenSaved : EventArgs
 		{
-			public BitArray changedcodec = new BitArray(5, false);
+			public BitArray changedsettings = new BitArray(5, false);
 
-			public ConfigHasBeenSaved (BitArray changedcodec)
+			public ConfigHasBeenSaved (BitArray changedsettings)
 			{
-				this.changedcodec = changedcodec;
+				this.changedsettings = changedsettings;
 			}
 		}
 
 		/// <summary>
-		/// The handler to determine whether or not I need to reset my XMLRPC codec as a result of changes in
+		/// The handler to determine whether or not I need to log in again as a result of changes in
 		/// the options panel.
 		/// </summary>
 		public delegate void ConfigHasBeenSavedHandler(Options o, ConfigHasBeenSaved e);
@@ -211,8 +211,8 @@ namespace LJ_Sec
 			bool[] masks = new bool[32];
 			uint allowedgroups;
 			bool FirstInList;
-			string s2file = "", file = "";
-			string mu1 = "", username = "";
+			string tempfile = "", file = "";
+			string usertag = "", username = "";
 
 			if (lvJournalEntries.SelectedItems.Count>0)
 			{
@@ -320,9 +320,9 @@ namespace LJ_Sec
 
 						Random rnd = new Random();
 						int oud2 = rnd.Next();
-						s2file = oud2.ToString()+".tmp";
+						tempfile = oud2.ToString()+".tmp";
 
-						StreamWriter w = System.IO.File.CreateText(Path.GetTempPath().ToString() + s2file);
+						StreamWriter w = System.IO.File.CreateText(Path.GetTempPath().ToString() + tempfile);
 						w.WriteLine("<html>");
 						w.WriteLine("<link rel='stylesheet' type='text/css' href='http://stat.livejournal.com/xc/normal-fonts.css'>");
 						w.WriteLine ("<head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\"></head>");
@@ -331,24 +331,24 @@ namespace LJ_Sec
 						file = file.Replace("%0d%0a", "<br>");
 						while (file.IndexOf("%3Clj+user%3D%22")>=0)
 						{
-							mu1 = file.Substring(file.IndexOf("%3Clj+user%3D%22"), file.IndexOf("%3E", file.IndexOf("%3Clj+user%3D%22"))-file.IndexOf("%3Clj+user%3D%22")+3);
-							username = mu1.Substring((mu1.IndexOf("%22")+3), (mu1.IndexOf("%22",mu1.IndexOf("%22")+3)-(mu1.IndexOf("%22")+3)));
+							usertag = file.Substring(file.IndexOf("%3Clj+user%3D%22"), file.IndexOf("%3E", file.IndexOf("%3Clj+user%3D%22"))-file.IndexOf("%3Clj+user%3D%22")+3);
+							username = usertag.Substring((usertag.IndexOf("%22")+3), (usertag.IndexOf("%22",usertag.IndexOf("%22")+3)-(usertag.IndexOf("%22")+3)));
 							
-							file = file.Replace(mu1, "<span class='ljuser' style='white-space: nowrap;'><a href='http://"+username+".livejournal.com/profile'><img src='http://stat.livejournal.com/img/userinfo.gif' alt='[info]' width='17' height='17' style='vertical-align: bottom; border: 0;' /></a><a href='http://"+username+".livejournal.com/'><b>"+username+"</b></a></span>");
+							file = file.Replace(usertag, "<span class='ljuser' style='white-space: nowrap;'><a href='http://"+username+".livejournal.com/profile'><img src='http://stat.livejournal.com/img/userinfo.gif' alt='[info]' width='17' height='17' style='vertical-align: bottom; border: 0;' /></a><a href='http://"+username+".livejournal.com/'><b>"+username+"</b></a></span>");
 						}
 						while (file.IndexOf("%3clj+user%3d%22")>=0)
 						{
-							mu1 = file.Substring(file.IndexOf("%3clj+user%3d%22"), file.IndexOf("%3e", file.IndexOf("%3clj+user%3d%22"))-file.IndexOf("%3clj+user%3d%22")+3);
-							username = mu1.Substring((mu1.IndexOf("%22")+3), (mu1.IndexOf("%22",mu1.IndexOf("%22")+3)-(mu1.IndexOf("%22")+3)));
+							usertag = file.Substring(file.IndexOf("%3clj+user%3d%22"), file.IndexOf("%3e", file.IndexOf("%3clj+user%3d%22"))-file.IndexOf("%3clj+user%3d%22")+3);
+							username = usertag.Substring((usertag.IndexOf("%22")+3), (usertag.IndexOf("%22",usertag.IndexOf("%22")+3)-(usertag.IndexOf("%22")+3)));
 							
-							file = file.Replace(mu1, "<span class='ljuser' style='white-space: nowrap;'><a href='http://"+username+".livejournal.com/profile'><img src='http://stat.livejournal.com/img/userinfo.gif' alt='[info]' width='17' height='17' style='vertical-align: bottom; border: 0;' /></a><a href='http://"+username+".livejournal.com/'><b>"+username+"</b></a></span>");
+							file = file.Replace(usertag, "<span class='ljuser' style='white-space: nowrap;'><a href='http://"+username+".livejournal.com/profile'><img src='http://stat.livejournal.com/img/userinfo.gif' alt='[info]' width='17' height='17' style='vertical-align: bottom; border: 0;' /></a><a href='http://"+username+".livejournal.com/'><b>"+username+"</b></a></span>");
 						}
 						file = HttpUtility.UrlDecode(file);
 						file = file.Replace ("<a", "<a target=\"_blank\" ");
 						w.WriteLine(file);
 						w.WriteLine("</html>");
 						w.Close();
-						p.WB.Navigate(Path.GetTempPath().ToString() + s2file);
+						p.WB.Navigate(Path.GetTempPath().ToString() + tempfile);
 						p.WB.AllowDrop = false;
 					}
 				}//foreach (CustomTypes.LJPost LJEvent in clPosts)
@@ -358,7 +358,7 @@ namespace LJ_Sec
 				p.resize();
 				p.ShowDialog();      //this guarantees code in Ljentries is suspended until it returns!
 				p.Dispose();
-				System.IO.File.Delete(Path.GetTempPath().ToString() + "\\" + s2file);
+				System.IO.File.Delete(Path.GetTempPath().ToString() + "\\" + tempfile);
 
 			}
 		}

@@ -215,9 +215,9 @@ namespace LJ_Sec
 		public int Login()
 		{
 			ljresp objLJResponse = new ljresp();
-			int intXMLRPCResult;
-			intXMLRPCResult = CallLJForChallengeAndHash();
-			if (intXMLRPCResult!=0) {return intXMLRPCResult;}
+			int intResult;
+			intResult = CallLJForChallengeAndHash();
+			if (intResult!=0) {return intResult;}
 			objLJResponse.ProcessResponse(GetLogin());
 			if (objLJResponse.Readvalue("success") == "FAIL") 
 			{
@@ -237,14 +237,14 @@ namespace LJ_Sec
 			LJjournals.Clear();	LJsecgroups.Clear();	LJsecgroupsname.Clear(); LJsecgroupsorder.Clear();
 			if ((objLJResponse.Readvalue("frgrp_maxnum")!="")&&(objLJResponse.Readvalue("frgrp_maxnum")!="0"))
 			{
-				for (intXMLRPCResult = 1;intXMLRPCResult<=Convert.ToInt32(objLJResponse.Readvalue("frgrp_maxnum")) ;intXMLRPCResult++)
+				for (intResult = 1;intResult<=Convert.ToInt32(objLJResponse.Readvalue("frgrp_maxnum")) ;intResult++)
 				{
-					if (objLJResponse.Readvalue("frgrp_"+intXMLRPCResult+"_name")!="")
+					if (objLJResponse.Readvalue("frgrp_"+intResult+"_name")!="")
 					{
 						// Each stored name has the form "name°id", with the group number after the
 						// degree sign. LJFText and LJFNum split it back apart.
-						LJsecgroupsname.Add(objLJResponse.Readvalue("frgrp_"+intXMLRPCResult+"_name")+"°"+intXMLRPCResult);
-						LJsecgroupsorder.Add(Convert.ToInt32(objLJResponse.Readvalue("frgrp_"+intXMLRPCResult+"_sortorder")));
+						LJsecgroupsname.Add(objLJResponse.Readvalue("frgrp_"+intResult+"_name")+"°"+intResult);
+						LJsecgroupsorder.Add(Convert.ToInt32(objLJResponse.Readvalue("frgrp_"+intResult+"_sortorder")));
 					}
 				}
 				// Orders groups by their sortorder value, from 0 up to 255, one value per pass. A
@@ -268,11 +268,11 @@ namespace LJ_Sec
 			LJjournals.Add(conf.GC.LJUserName);
 			if ((objLJResponse.Readvalue("access_count")!="")&&(objLJResponse.Readvalue("access_count")!="0"))
 			{
-				for (intXMLRPCResult = 1;intXMLRPCResult<=Convert.ToInt32(objLJResponse.Readvalue("access_count")) ;intXMLRPCResult++)
+				for (intResult = 1;intResult<=Convert.ToInt32(objLJResponse.Readvalue("access_count")) ;intResult++)
 				{
-					if (objLJResponse.Readvalue("access_"+intXMLRPCResult)!="")
+					if (objLJResponse.Readvalue("access_"+intResult)!="")
 					{
-						LJjournals.Add(objLJResponse.Readvalue("access_"+intXMLRPCResult));
+						LJjournals.Add(objLJResponse.Readvalue("access_"+intResult));
 					}
 				}
 			}
@@ -291,7 +291,7 @@ namespace LJ_Sec
 			ljresp objLJResponse = new ljresp();
 			CustomTypes.StatusBarArg args = new CustomTypes.StatusBarArg(-1,0);
 
-			int intXMLRPCResult,intcnt,intevents=-1,intevtsum=0,intevtcount=-1,intprops=0;
+			int intResult,intcnt,intevents=-1,intevtsum=0,intevtcount=-1,intprops=0;
 
 			error = 0;
 
@@ -307,8 +307,8 @@ namespace LJ_Sec
 				// requests too quickly, which is handled below.
 				Thread.Sleep(2);
 				objModResponse.ClearAll();
-				intXMLRPCResult = CallLJForChallengeAndHash();
-				if (intXMLRPCResult!=0) {error = 1;return EntryArray;}
+				intResult = CallLJForChallengeAndHash();
+				if (intResult!=0) {error = 1;return EntryArray;}
 
 				// Set the progress stuff
 				args.eventcount = -1;
@@ -392,8 +392,8 @@ namespace LJ_Sec
 				while (intevtcount!=0)
 				{
 					objLJResponse.ClearAll();
-					intXMLRPCResult = CallLJForChallengeAndHash();
-					if (intXMLRPCResult!=0) {error = 1;return EntryArray;}
+					intResult = CallLJForChallengeAndHash();
+					if (intResult!=0) {error = 1;return EntryArray;}
 
 					objLJResponse.ProcessResponse(GetLJEntrySummary(newsyncdate));
 					if (objLJResponse.Readvalue("success")=="FAIL")
@@ -489,7 +489,7 @@ namespace LJ_Sec
 		// This function edits the security of a given post
 		public bool EditPostSecurity(int itemid,string security,uint allowmask, string post, string subject, string properties, ref string errormessage)
 		{
-			int intXMLRPCResult;
+			int intResult;
 			ljresp objLJResponse = new ljresp();
 
 			subject = HttpUtility.UrlEncode(subject);
@@ -497,8 +497,8 @@ namespace LJ_Sec
 			// the name=value pairs stay separate query parameters.
 			properties = HttpUtility.UrlEncode(properties).Replace("%3d","=").Replace("%26","&");
 
-			intXMLRPCResult = CallLJForChallengeAndHash();
-			if (intXMLRPCResult!=0) {return false;}
+			intResult = CallLJForChallengeAndHash();
+			if (intResult!=0) {return false;}
 
 			objLJResponse.ProcessResponse(EditSecurity(itemid,security,allowmask,post,subject,properties));
 
@@ -528,14 +528,14 @@ namespace LJ_Sec
 		// This function posts a journal entry anew
 		public bool RepostJournal(int itemid, string security, uint allowmask, string post, string subject, string properties, System.DateTime eventtime, ref string errormessage)
 		{
-			int intXMLRPCResult;
+			int intResult;
 			ljresp objLJResponse = new ljresp();
 
 			subject = HttpUtility.UrlEncode(subject);
 			properties = HttpUtility.UrlEncode(properties).Replace("%3d","=").Replace("%26","&");
 
-			intXMLRPCResult = CallLJForChallengeAndHash();
-			if (intXMLRPCResult!=0) {return false;}
+			intResult = CallLJForChallengeAndHash();
+			if (intResult!=0) {return false;}
 
 			objLJResponse.ProcessResponse(PostEvent(security, allowmask,post, subject,properties,eventtime));
 
@@ -563,11 +563,11 @@ namespace LJ_Sec
 		// This function deletes a post
 		public bool DeletePostFunc(int itemid, string subject, string post, ref string errormessage)
 		{
-			int intXMLRPCResult;
+			int intResult;
 			ljresp objLJResponse = new ljresp();
 
-			intXMLRPCResult = CallLJForChallengeAndHash();
-			if (intXMLRPCResult!=0) {return false;}
+			intResult = CallLJForChallengeAndHash();
+			if (intResult!=0) {return false;}
 
 			objLJResponse.ProcessResponse(DeletePost(itemid));
 

@@ -85,14 +85,14 @@ namespace LJ_Sec
 		private String tempJournalFile;
 		private System.Windows.Forms.Button btNewConfig;
 		private bool configurationhasbeenloaded;
-		private CustomTypes.ConfigHasBeenSavedHandler h;
+		private CustomTypes.ConfigHasBeenSavedHandler configHasBeenSavedHandler;
 
 		public event CustomTypes.ConfigHasBeenSavedHandler ConfigHasBeenSavedEvent
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add {h += value;}
+			add {configHasBeenSavedHandler += value;}
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { h -= value;}
+			remove { configHasBeenSavedHandler -= value;}
 		}
 		/// <summary>
 		/// Copies the current configuration into the controls. Filling the user, server and
@@ -1055,8 +1055,8 @@ namespace LJ_Sec
 			saveconfig();
 
 
-			chbs.changedcodec=b;
-			h(this,chbs);
+			chbs.changedsettings=b;
+			configHasBeenSavedHandler(this,chbs);
 
 			Close();
 		}

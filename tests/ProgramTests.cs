@@ -44,7 +44,7 @@ namespace LJ_Sec
 		{
 			Options options = new Options();
 			BitArray changed = null;
-			options.ConfigHasBeenSavedEvent += delegate(Options o, CustomTypes.ConfigHasBeenSaved e) { changed = e.changedcodec; };
+			options.ConfigHasBeenSavedEvent += delegate(Options o, CustomTypes.ConfigHasBeenSaved e) { changed = e.changedsettings; };
 			Field<TextBox>(options, "userEdit").Text = "hatter";
 			Field<TextBox>(options, "passwdEdit").Text = "teatime";
 			Field<CheckBox>(options, "keepPass").Checked = true;
