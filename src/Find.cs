@@ -673,7 +673,7 @@ namespace LJ_Sec
             // without ending the update or checking the button per item.
             progcheck=true;
             lvdoubleclick=true;
-            string sEventTohb, sEventToshow;
+            string sEventToshow;
             SearchTreeNode Tree=null;
             // Unselect current list, build tree and find text, select corresponding items
             lvJournalEntries.Items.Clear();        

@@ -319,10 +319,9 @@ namespace LJ_Sec
 						p.lblSec.Text = "Post date: " + LJEvent.eventtime.ToShortDateString() + " " + LJEvent.eventtime.ToShortTimeString() + "     Security: " + security;
 
 						Random rnd = new Random();
-						int oud2 = rnd.Next();
-						tempfile = oud2.ToString()+".tmp";
+						tempfile = rnd.Next().ToString()+".tmp";
 
-						StreamWriter w = System.IO.File.CreateText(Path.GetTempPath().ToString() + tempfile);
+						StreamWriter w = System.IO.File.CreateText(Path.GetTempPath() + tempfile);
 						w.WriteLine("<html>");
 						w.WriteLine("<link rel='stylesheet' type='text/css' href='http://stat.livejournal.com/xc/normal-fonts.css'>");
 						w.WriteLine ("<head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\"></head>");
@@ -348,7 +347,7 @@ namespace LJ_Sec
 						w.WriteLine(file);
 						w.WriteLine("</html>");
 						w.Close();
-						p.WB.Navigate(Path.GetTempPath().ToString() + tempfile);
+						p.WB.Navigate(Path.GetTempPath() + tempfile);
 						p.WB.AllowDrop = false;
 					}
 				}//foreach (CustomTypes.LJPost LJEvent in clPosts)
@@ -358,7 +357,7 @@ namespace LJ_Sec
 				p.resize();
 				p.ShowDialog();      //this guarantees code in Ljentries is suspended until it returns!
 				p.Dispose();
-				System.IO.File.Delete(Path.GetTempPath().ToString() + "\\" + tempfile);
+				System.IO.File.Delete(Path.GetTempPath() + "\\" + tempfile);
 
 			}
 		}

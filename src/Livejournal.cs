@@ -85,7 +85,7 @@ namespace LJ_Sec
 			// Each call starts from a base one day later than the last call, because secadd is
 			// static and grows every time. Later calls therefore never return a date earlier than
 			// their own base.
-			System.DateTime lastsyncdate = Convert.ToDateTime(DateTime.MinValue).AddDays(secadd);
+			System.DateTime lastsyncdate = DateTime.MinValue.AddDays(secadd);
 			foreach (CustomTypes.LJPost item in postarray)
 			{
 				if (item.lastsyncdate > lastsyncdate)
@@ -144,12 +144,12 @@ namespace LJ_Sec
 
 		private string GetSyncItems(System.DateTime syncdate)
 		{
-			return LJWebCall("mode=syncitems&user="+conf.GC.LJUserName+"&auth_method=challenge&auth_challenge="+LJChallengeString+"&auth_response="+HashPassword+"&ver=1&lastsync="+syncdate.ToString("u")+(conf.GC.LJCommunity!=""?"&usejournal="+conf.GC.LJCommunity:""));
+			return LJWebCall("mode=syncitems&user="+conf.GC.LJUserName+"&auth_method=challenge&auth_challenge="+LJChallengeString+"&auth_response="+HashPassword+"&ver=1&lastsync="+syncdate.ToString(Program.EnforcedDateFormat)+(conf.GC.LJCommunity!=""?"&usejournal="+conf.GC.LJCommunity:""));
 		}
 
 		private string GetLJEntrySummary(System.DateTime syncdate)
 		{
-			return LJWebCall("mode=getevents&user="+conf.GC.LJUserName+"&auth_method=challenge&auth_challenge="+LJChallengeString+"&auth_response="+HashPassword+"&ver=1&selecttype=syncitems&lastsync="+syncdate.ToString("u")+(conf.GC.LJCommunity!=""?"&usejournal="+conf.GC.LJCommunity:""));
+			return LJWebCall("mode=getevents&user="+conf.GC.LJUserName+"&auth_method=challenge&auth_challenge="+LJChallengeString+"&auth_response="+HashPassword+"&ver=1&selecttype=syncitems&lastsync="+syncdate.ToString(Program.EnforcedDateFormat)+(conf.GC.LJCommunity!=""?"&usejournal="+conf.GC.LJCommunity:""));
 		}
 
 		private string EditSecurity(int itemid, string security, uint allowmask, string post, string subject, string properties)
@@ -260,7 +260,7 @@ namespace LJ_Sec
 							icnt++;
 						}
 					}
-					isrt = (isrt + 1);
+					isrt++;
 				}
 			}
 			// The user's own journal always comes first, followed by every non-empty access_N
@@ -444,7 +444,7 @@ namespace LJ_Sec
 							ljpost.allowmask = Convert.ToUInt32(objLJResponse.Readvalue("events_"+intcnt+"_allowmask")==""?"0":objLJResponse.Readvalue("events_"+intcnt+"_allowmask"));
 							// Starts at MinValue and is replaced by the matching syncitems time if
 							// the entry's id appears in ModList.
-							ljpost.lastsyncdate = Convert.ToDateTime(System.DateTime.MinValue);
+							ljpost.lastsyncdate = System.DateTime.MinValue;
 							ljpost.hasundo = false;
 							ljpost.propertystring = "";
 							
@@ -665,7 +665,7 @@ namespace LJ_Sec
 				// An empty response adds nothing, so every Readvalue call returns an empty string
 				// and callers treat that as a network failure.
 				if (LJResponse=="") {return 0;}
-				string[] LJResponseArray = (LJResponse).Split('\n');
+				string[] LJResponseArray = LJResponse.Split('\n');
 				// The reply is read as alternating key and value lines. If the line count is odd,
 				// the last line is dropped. A repeated key makes Dictionary.Add throw.
 				for (int intCount =0;intCount<=(LJResponseArray.GetUpperBound(0)-1)/2;intCount++)

@@ -104,8 +104,8 @@ namespace LJ_Sec
 			// read the configuration into the structures
 			serverName.Text = conf.GC.LJLoginURL;
 			proxyURL.Text = conf.GC.ProxyURL;
-			proxyPort.Text = conf.GC.ProxyPort.ToString();  // cast to string
-			useLP.Checked = (bool)conf.GC.ProxyUseLogin;
+			proxyPort.Text = conf.GC.ProxyPort;
+			useLP.Checked = conf.GC.ProxyUseLogin;
 
 			// if check said yes, there has to be a login and password
 			if (useLP.Checked == true)

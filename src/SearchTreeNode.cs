@@ -198,9 +198,7 @@ namespace LJ_Sec
             }
             else if (NodeType == SearchTreeNodeType.Keyword_Node)
             {
-                string t = this.Keyword;
-                t = "(" + fieldName + " LIKE \"%" + t.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("%", "\\%").Replace("_", "\\_") + "%\")";
-                return t;
+                return "(" + fieldName + " LIKE \"%" + this.Keyword.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("%", "\\%").Replace("_", "\\_") + "%\")";
             }
             else
             {
